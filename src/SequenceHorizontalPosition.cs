@@ -1,0 +1,8 @@
+/// <summary>
+/// Left is the zero value, so an unassigned position reads as Left.
+/// </summary>
+public enum SequenceHorizontalPosition
+{
+    Left,
+    Right
+}
