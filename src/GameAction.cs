@@ -1,0 +1,5 @@
+public enum GameAction
+{
+    ShowEmoticon,
+    ReportRoundWinner
+}

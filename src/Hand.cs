@@ -1,0 +1,4 @@
+public class Hand
+{
+    public Player playerOfThisHand = new Player();
+}

@@ -1,0 +1,9 @@
+public class Player
+{
+    public int score;
+
+    public int GetScore()
+    {
+        return score;
+    }
+}

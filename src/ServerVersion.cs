@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ServerVersion : ScriptableObject
+{
+    public int serverVersion;
+}

@@ -1,0 +1,6 @@
+namespace SocketIO
+{
+    public class Decoder
+    {
+    }
+}

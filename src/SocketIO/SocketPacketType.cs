@@ -1,0 +1,8 @@
+namespace SocketIO
+{
+    public enum SocketPacketType
+    {
+        EVENT,
+        ACK
+    }
+}
