@@ -35,7 +35,7 @@ public class WWWTest : MonoBehaviour {
                 max = diff;
             }
 
-            Debug.Log("Ping ok time: " + (DateTime.Now - last).TotalSeconds + " max: " + max);
+            Debug.Log("Ping ok time: " + diff + " max: " + max);
 
             last = DateTime.Now;
         }

@@ -4,7 +4,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,16 +18,16 @@ public class GameServer
 {
     public readonly ConcurrentQueue<string> received = new ConcurrentQueue<string>();
 
-    readonly HttpListener http = new HttpListener();
-    readonly HttpListener sockets = new HttpListener();
+    readonly TcpListener http;
+    readonly TcpListener sockets;
     readonly List<WebSocket> clients = new List<WebSocket>();
     readonly ConcurrentDictionary<string, string> ids = new ConcurrentDictionary<string, string>();
     readonly TaskCompletionSource stopped = new TaskCompletionSource();
 
     public GameServer(string host)
     {
-        http.Prefixes.Add("http://" + host + ":80/");
-        sockets.Prefixes.Add("http://" + host + ":4560/");
+        http = new TcpListener(IPAddress.Parse(host), 80);
+        sockets = new TcpListener(IPAddress.Parse(host), 4560);
     }
 
     public static void Main(string[] args)
@@ -46,7 +48,7 @@ public class GameServer
         sockets.Start();
         Serve(http, Answer);
         Serve(sockets, Connect);
-        Console.WriteLine("Game server stand-in: " + string.Join(" ", http.Prefixes) + " " + string.Join(" ", sockets.Prefixes));
+        Console.WriteLine("Game server stand-in: HTTP on " + http.LocalEndpoint + ", WebSocket on " + sockets.LocalEndpoint);
     }
 
     /// <summary>Closes every connection and stops listening.</summary>
@@ -81,11 +83,11 @@ public class GameServer
         }
     }
 
-    static async void Serve(HttpListener listener, Func<HttpListenerContext, Task> handle)
+    static async void Serve(TcpListener listener, Func<TcpClient, Task> handle)
     {
         try
         {
-            while (true) _ = handle(await listener.GetContextAsync());
+            while (true) _ = handle(await listener.AcceptTcpClientAsync());
         }
         catch (Exception)
         {
@@ -93,18 +95,36 @@ public class GameServer
         }
     }
 
-    static Task Answer(HttpListenerContext context)
+    /// <summary>The request's lines up to the blank line; any host name is taken.</summary>
+    static async Task<string[]> ReadRequest(NetworkStream stream)
     {
-        string path = context.Request.Url.AbsolutePath;
-        bool known = path == "/ping.php" || path == "/checkServer.php";
-        context.Response.StatusCode = known ? 200 : 404;
-        context.Response.Close(Encoding.UTF8.GetBytes(known ? "ok" : "not found"), false);
-        return Task.CompletedTask;
+        StreamReader reader = new StreamReader(stream);
+        List<string> lines = new List<string>();
+        string line;
+        while (!string.IsNullOrEmpty(line = await reader.ReadLineAsync())) lines.Add(line);
+        return lines.ToArray();
     }
 
-    async Task Connect(HttpListenerContext context)
+    static async Task Answer(TcpClient client)
     {
-        WebSocket client = (await context.AcceptWebSocketAsync(null)).WebSocket;
+        using (client)
+        {
+            NetworkStream stream = client.GetStream();
+            string path = (await ReadRequest(stream))[0].Split(' ')[1].Split('?')[0];
+            bool known = path == "/ping.php" || path == "/checkServer.php";
+            string body = known ? "ok" : "not found";
+            string status = known ? "200 OK" : "404 Not Found";
+            await stream.WriteAsync(Encoding.UTF8.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body));
+        }
+    }
+
+    async Task Connect(TcpClient tcp)
+    {
+        NetworkStream stream = tcp.GetStream();
+        string key = Array.Find(await ReadRequest(stream), l => l.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase)).Substring(18).Trim();
+        string accept = Convert.ToBase64String(SHA1.HashData(Encoding.UTF8.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+        await stream.WriteAsync(Encoding.UTF8.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+        WebSocket client = WebSocket.CreateFromStream(stream, true, null, TimeSpan.FromSeconds(30));
         lock (clients) clients.Add(client);
         byte[] buffer = new byte[65536];
         bool first = true;
