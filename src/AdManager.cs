@@ -35,7 +35,11 @@ public class AdManager : MonoBehaviour
         CBisFirst = Randomizer.GetRandomDecision();
         
         CheckIsAdsSystemInitialized();
+    }
 
+    // Subscribed on each enable, as OnDisable removes the handlers.
+    private void OnEnable()
+    {
         SetupDelegates();
     }
 
@@ -182,11 +186,10 @@ public class AdManager : MonoBehaviour
 
     private void RewardedAdFinished(bool success)
     {
-        // Chips only for a finished video; the callback below runs either way.
+        // The ad has ended either way; chips only for a finished video, and the callback below runs either way.
+        SendStopAdEvent();
         if (success)
         {
-            SendStopAdEvent();
-
             PlayerManager.instance.AddRewardedAdChips(300, startAdBtnPoint);
         }
         ActionsManager.RunAction(afterRewardedAdCallback);

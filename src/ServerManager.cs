@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using SocketIO;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -170,7 +171,7 @@ public class ServerManager : MonoBehaviour
     {
         JSONObject jsonObject = new JSONObject();
 
-        actionData.AddField("time", time.ToString());
+        actionData.AddField("time", time.ToString(CultureInfo.InvariantCulture));
         jsonObject.AddField("action", actionData);
         if (actionEndsGame)
         {
@@ -257,7 +258,7 @@ public class ServerManager : MonoBehaviour
         jsonObject.AddField("playerId", PlayerManager.instance.playerId);
         jsonObject.AddField("amount", amount.ToString());
         jsonObject.AddField("type", type);
-        jsonObject.AddField("time", time.ToString());
+        jsonObject.AddField("time", time.ToString(CultureInfo.InvariantCulture));
 
         socket.Emit("SendTransaction", jsonObject);
     }
@@ -313,7 +314,7 @@ public class ServerManager : MonoBehaviour
     {
         firstConfData = false;
         Debug.Log("LoadServerData: " + e.data);
-        time = Double.Parse (e.data["timeStr"].str);
+        time = Double.Parse (e.data["timeStr"].str, CultureInfo.InvariantCulture);
     }
 
     void Login(SocketIOEvent e)

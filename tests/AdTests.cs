@@ -74,10 +74,10 @@ public class AdTests
 
         AdsManager.instance.finished = false;
         s.Tap("Ads ShowRewardedVideoAd PopupConfirm");
-        s.Until(() => s.Count("WatchingAd") == 2);
+        s.Until(() => s.Count("WatchingAd") == 2 && s.Count("FinishedWatchingAd") == 2);
         Assert.Equal((chips + 300, 2), (PlayerManager.instance.chips, callbacks));
 
-        // Not ready: the unfinished video's action is still open, so only the first call ends it.
+        // Not ready: the unfinished video's action has ended, so nothing more is sent.
         AdsManager.instance.rewardedVideoReady = false;
         s.Tap("Ads ShowRewardedVideoAd PopupConfirm");
         s.Tap("Ads ShowRewardedVideoAd PopupConfirm");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +39,20 @@ public class ServerManagerTests
         Assert.InRange((Server.GetCurrentDateTime() - start).TotalSeconds, 0, 2);
         Assert.InRange(Server.GetTimeDifference(Server.GetCurrentStringDateTime()).TotalSeconds, 0, 0.5);
         Assert.InRange((ServerManager.GetDateTimeFromString(Server.GetCurrentStringDateTime()) - start).TotalSeconds, 0, 2);
+
+        // A device whose locale writes a decimal comma reads and sends the server's decimal point.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            s.Send("serverData|{\"timeStr\":\"200.5\"}", () => Server.time > 200 && Server.time < 1000);
+            s.Tap("ServerManager TestSendTransaction");
+            Assert.Matches("\"time\":\"20\\d\\.\\d+\"", s.Wait("SendTransaction|"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

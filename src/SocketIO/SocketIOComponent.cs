@@ -202,7 +202,7 @@ namespace SocketIO
                 status.text = "PingTime: " + (DateTime.Now - date).TotalMilliseconds + "ms\nResponse: " + www.text + "\nTime: " + DateTime.Now.TimeOfDay.ToString ();
                 connectedToInternet = true;
                 pingTimeoutCount = 0;
-                if (!connected)
+                if (!connected && !wsConnected)
                     Connect();
             }
             else
@@ -305,6 +305,7 @@ namespace SocketIO
 
         IEnumerator ConnectSocket()
         {
+            wsConnected = true;
             Debug.Log("ConnectSocket1: " + ServerManager.instance.time);
             ws = new WebSocket(new Uri("ws://" + url + ":456" + serverId));
             yield return StartCoroutine(ws.Connect());
@@ -377,6 +378,7 @@ namespace SocketIO
                 yield return null;
             }
             ws.Close();
+            wsConnected = false;
             Close();
         }
 
@@ -450,7 +452,7 @@ namespace SocketIO
                 return;
             }
 
-            foreach (Action<SocketIOEvent> handler in handlers[ev.name])
+            foreach (Action<SocketIOEvent> handler in handlers[ev.name].ToArray())
             {
                 try
                 {

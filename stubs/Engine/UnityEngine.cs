@@ -314,6 +314,7 @@ namespace UnityEngine
             {
                 b.awoken = true;
                 Send(b, "Awake");
+                Send(b, "OnEnable");
             }
         }
 
