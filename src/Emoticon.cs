@@ -22,8 +22,7 @@ public class Emoticon : MonoBehaviour {
 	}
 
 	void ShowEmoticon(){
-		Sprite spr = GetSprite ();
-		emoticonsPanel.ShowEmoticon (spr);
+		emoticonsPanel.ShowEmoticon (GetSprite ());
 		PlayerManager.instance.SendActionToServer(GameAction.ShowEmoticon,emoticonID, false, string.Empty);
 	}
 

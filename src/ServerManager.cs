@@ -438,7 +438,7 @@ public class ServerManager : MonoBehaviour
         Debug.Log("GameStarted: " + e.data + " myId: " + PlayerManager.instance.playerId + " " + firstPlayer);
 
         string id = e.data["id"].str;
-        int gameId = int.Parse(id.Substring(18), System.Globalization.NumberStyles.AllowHexSpecifier);
+        int gameId = int.Parse(id.Substring(18), NumberStyles.AllowHexSpecifier);
 
         GameType gameType = (GameType)Enum.Parse (typeof(GameType), e.data ["bid"] ["type"].str, true);
         int bonusPoints = e.data["bid"]["bonusPoints"].n;

@@ -184,8 +184,7 @@ namespace SocketIO
             else
             {
                 string hash = MD5.Md5Sum(versionId + secretKey);
-                var url = "http://" + this.url + "/checkServer.php?version=" + versionId + "&testServer=" + (!testServer ? "0" : "1") + "&hash=" + hash;
-                www = new WWW(url);
+                www = new WWW("http://" + url + "/checkServer.php?version=" + versionId + "&testServer=" + (!testServer ? "0" : "1") + "&hash=" + hash);
             }
 
             yield return www;
@@ -346,7 +345,7 @@ namespace SocketIO
                     if (i == message.Length)
                         eventQueue.Enqueue(new SocketIOEvent(message));
                 }
-                    receiveDeltaTime += Mathf.Min (Time.unscaledDeltaTime, (float)0.5);
+                    receiveDeltaTime += Mathf.Min (Time.unscaledDeltaTime, 0.5f);
 
                 if (receiveDeltaTime > 5 || ws.error != null)
                 {
@@ -367,7 +366,7 @@ namespace SocketIO
                     break;
                 }
                     
-                pingDeltaTime += Mathf.Min(Time.unscaledDeltaTime, (float)0.5);
+                pingDeltaTime += Mathf.Min(Time.unscaledDeltaTime, 0.5f);
 
                 if (pingDeltaTime >= 1)
                 {
